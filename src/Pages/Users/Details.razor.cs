@@ -1,0 +1,20 @@
+using SeldeLia.DevKit.Application.Srvices;
+using SeldeLia.DevKit.Core.Helpers;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components;
+
+namespace SeldeLia.DevKit.Authorization.UI.Pages.Users
+{
+    [Authorize("Users")]
+    public partial class Details
+    {
+        [Parameter]
+        public string UserId { get; set; }
+
+        /// <summary>
+        /// Queried once per permission to decide which tool links the page renders.
+        /// </summary>
+        [Inject]
+        private ICurrentUser CurrentUser { get; set; }
+    }
+}
