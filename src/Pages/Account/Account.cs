@@ -258,7 +258,7 @@ namespace SeldeLia.DevKit.Authorization.UI.Pages.Account
     /// </summary>
     [DoNotLogRequestBody]
     [AllowAnonymous]
-    public class LoginModel : AccountPageModel
+    public partial class LoginModel : AccountPageModel
     {
         public LoginModel(ICookieAuthenticationService cookieAuthenticationService, AuthorizationSettings authorizationSettings, IAccountService accountService, IOperatorService operatorService) : base(cookieAuthenticationService, authorizationSettings, accountService, operatorService)
         {
@@ -266,16 +266,6 @@ namespace SeldeLia.DevKit.Authorization.UI.Pages.Account
 
         [BindProperty]
         public UserLoginDto Input { get; set; }
-
-        public async Task<IActionResult> OnGetAsync()
-        {
-            // When login is switched off, the form is replaced by a redirect to a path with no
-            // page.
-            if (!_authorizationSettings.Settings.EnableLogin)
-                return LocalRedirect("/non-existent-page");
-
-            return Page();
-        }
 
         public async Task<IActionResult> OnPostAsync([FromQuery] string returnUrl)
         {

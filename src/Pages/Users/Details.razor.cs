@@ -1,7 +1,10 @@
 using SeldeLia.DevKit.Application.Srvices;
 using SeldeLia.DevKit.Core.Helpers;
+using SeldeLia.DevKit.Core.Resources;
+using SeldeLia.DevKit.Authorization.UI.Resources;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.Localization;
 
 namespace SeldeLia.DevKit.Authorization.UI.Pages.Users
 {
@@ -16,5 +19,11 @@ namespace SeldeLia.DevKit.Authorization.UI.Pages.Users
         /// </summary>
         [Inject]
         private ICurrentUser CurrentUser { get; set; }
+
+        [Inject]
+        private IStringLocalizer<AuthorizationUIResource> AuthorizationUILocalizer { get; set; }
+
+        [Inject]
+        private IStringLocalizer<CoreResource> CoreLocalizer { get; set; }
     }
 }

@@ -1,5 +1,7 @@
 using Blazored.Toast.Services;
 using SeldeLia.DevKit.Authorization.Dtos.Users;
+using SeldeLia.DevKit.Authorization.Services.Users;
+using SeldeLia.DevKit.Authorization.UI.Resources;
 using SeldeLia.DevKit.Authorization.UI.Pages.Users.Components;
 using SeldeLia.DevKit.Contracts.Dtos;
 using SeldeLia.DevKit.Core.Helpers;
@@ -7,12 +9,22 @@ using SeldeLia.DevKit.Web.Blazor.Server.Components;
 using SeldeLia.DevKit.Web.Blazor.Server.Extensions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.Localization;
 
 namespace SeldeLia.DevKit.Authorization.UI.Pages.Users
 {
     [Authorize("Users")]
     public partial class Index
     {
+        [Inject]
+        private IUserService UserService { get; set; }
+
+        [Inject]
+        private IToastService ToastService { get; set; }
+
+        [Inject]
+        private IStringLocalizer<AuthorizationUIResource> AuthorizationUILocalizer { get; set; }
+
         private SearchUsersInputDto SearchUsersInputDto = new SearchUsersInputDto();
 
         private SearchOutputDto<GetUserDto> SearchUsersOutputDto = new SearchOutputDto<GetUserDto>();

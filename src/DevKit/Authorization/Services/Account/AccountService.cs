@@ -1,0 +1,151 @@
+using System.Security.Cryptography;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.EntityFrameworkCore;
+using SeldeLia.DevKit.Application.Srvices;
+using SeldeLia.DevKit.Authorization.Domain.Users;
+using SeldeLia.DevKit.Authorization.Dtos.Account;
+using SeldeLia.DevKit.Authorization.Dtos.Users;
+using SeldeLia.DevKit.Authorization.Infrastructure;
+using SeldeLia.DevKit.Authorization.Services.Otps;
+using SeldeLia.DevKit.Core.Helpers;
+using Stubs.Outbox;
+
+namespace SeldeLia.DevKit.Authorization.Services.Account;
+
+public interface IAccountService
+{
+    Task<Result<GetAuthenticationDto>> Login(UserLoginDto input);
+
+    Task<Result<GetAuthenticationDto>> LoginOrRegisterWithoutPassword(string email, string name);
+
+    Task<Result<GetAuthenticationDto>> RegisterUser(RegisterUserDto input);
+
+    Task<Result> ResetUserPassword(ResetUserPasswordDto input);
+
+    Task<Result> ChangeUserPassword(ChangeUserPasswordDto input);
+
+    Task<Result> SetUserTwoFactor(string userId, bool enabled);
+
+    Task<Result> SetUserIsBanned(string userId, bool isBanned);
+}
+
+public class AccountService(
+    AuthorizationDbContext db,
+    AuthorizationSettings authorizationSettings,
+    OtpService otpService,
+    ICurrentUser currentUser,
+    OutboxSender sender) : IAccountService
+{
+    public static readonly PasswordHasher<User> PasswordHasher = new();
+
+    public async Task<Result<GetAuthenticationDto>> Login(UserLoginDto input)
+    {
+        var user = await FindByEmail(input.Email);
+
+        if (user?.PasswordHash is null
+            || PasswordHasher.VerifyHashedPassword(user, user.PasswordHash, input.Password) == PasswordVerificationResult.Failed)
+            return Result<GetAuthenticationDto>.Failure("Invalid email or password.");
+
+        return await Authenticate(user);
+    }
+
+    /// <summary>
+    /// Signs in the user with this email, or registers one of type User with no password.
+    /// </summary>
+    public async Task<Result<GetAuthenticationDto>> LoginOrRegisterWithoutPassword(string email, string name)
+    {
+        var user = await FindByEmail(email) ?? await Create(new User { Name = name, Email = email });
+
+        return await Authenticate(user);
+    }
+
+    public async Task<Result<GetAuthenticationDto>> RegisterUser(RegisterUserDto input)
+    {
+        if (await FindByEmail(input.Email) is not null)
+            return Result<GetAuthenticationDto>.Failure("This email is already registered.");
+
+        var user = new User { Name = input.Name, Email = input.Email };
+        user.PasswordHash = PasswordHasher.HashPassword(user, input.Password);
+
+        return await Authenticate(await Create(user));
+    }
+
+    /// <summary>
+    /// Stores a new random password and sends it to the user's email.
+    /// </summary>
+    public async Task<Result> ResetUserPassword(ResetUserPasswordDto input)
+    {
+        var user = await FindByEmail(input.Email);
+
+        if (user is null)
+            return Result.Failure("No account has this email.");
+
+        var password = RandomNumberGenerator.GetString("abcdefghijkmnpqrstuvwxyzABCDEFGHJKLMNPQRSTUVWXYZ23456789", 12);
+
+        await SetPassword(user, password);
+        await sender.Send(user.Email, $"Your new password is {password}");
+
+        return Result.Success($"A new password was sent to {user.Email}.");
+    }
+
+    /// <summary>
+    /// Changes the signed-in user's password when the old one matches.
+    /// </summary>
+    public async Task<Result> ChangeUserPassword(ChangeUserPasswordDto input)
+    {
+        var user = await db.Users.FirstOrDefaultAsync(u => u.Id == currentUser.GetUserId());
+
+        if (user?.PasswordHash is null
+            || PasswordHasher.VerifyHashedPassword(user, user.PasswordHash, input.OldPassword) == PasswordVerificationResult.Failed)
+            return Result.Failure("The old password is wrong.");
+
+        await SetPassword(user, input.NewPassword);
+
+        return Result.Success("Your password was changed.");
+    }
+
+    public async Task<Result> SetUserTwoFactor(string userId, bool enabled) =>
+        await db.Users.Where(u => u.Id == userId).ExecuteUpdateAsync(s => s.SetProperty(u => u.TwoFactorEnabled, enabled)) == 0
+            ? Result.Failure("The user was not found.")
+            : Result.Success();
+
+    public async Task<Result> SetUserIsBanned(string userId, bool isBanned) =>
+        await db.Users.Where(u => u.Id == userId).ExecuteUpdateAsync(s => s.SetProperty(u => u.IsBanned, isBanned)) == 0
+            ? Result.Failure("The user was not found.")
+            : Result.Success();
+
+    /// <summary>
+    /// A banned user is refused. While email confirmation is forced and the email is unconfirmed,
+    /// a confirmation code is issued and returned with the user.
+    /// </summary>
+    private async Task<Result<GetAuthenticationDto>> Authenticate(User user)
+    {
+        if (user.IsBanned)
+            return Result<GetAuthenticationDto>.Failure("This account is banned.");
+
+        var authentication = new GetAuthenticationDto();
+
+        if (authorizationSettings.Settings.ForceEmailConfirmationOnRegister && !user.EmailConfirmed)
+            authentication.Otp = await otpService.Issue(user, OtpType.Confirmation, user.Email);
+
+        user.LastLoginTime = DateTime.Now;
+        await db.Users.Where(u => u.Id == user.Id).ExecuteUpdateAsync(s => s.SetProperty(u => u.LastLoginTime, user.LastLoginTime));
+
+        authentication.User = GetUserDto.From(await db.Users.FirstAsync(u => u.Id == user.Id));
+
+        return Result<GetAuthenticationDto>.Success(authentication);
+    }
+
+    private Task<User> FindByEmail(string email) => db.Users.FirstOrDefaultAsync(u => u.Email == email);
+
+    private async Task<User> Create(User user)
+    {
+        db.Users.Add(user);
+        await db.SaveChangesAsync();
+
+        return user;
+    }
+
+    private Task SetPassword(User user, string password) =>
+        db.Users.Where(u => u.Id == user.Id).ExecuteUpdateAsync(s => s.SetProperty(u => u.PasswordHash, PasswordHasher.HashPassword(user, password)));
+}
