@@ -16,7 +16,6 @@ using SeldeLia.DevKit.Contracts.Dtos;
 using SeldeLia.DevKit.Contracts.Services;
 using SeldeLia.DevKit.Web.Blazor.Server.CookieAuthentication;
 using SeldeLia.DevKit.Web.Blazor.Server.Services;
-using SeldeLia.DevKit.Web.Extensions;
 using Stubs.Outbox;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -64,7 +63,7 @@ var permissions = (configuration.GetSection("Roles").Get<List<GetRoleContractDto
 services.AddAuthorization(options =>
 {
     foreach (var permission in permissions)
-        options.AddPolicy(permission, policy => policy.RequireClaim(ClaimsPrincipalExtensions.PermissionClaimType, permission));
+        options.AddPolicy(permission, policy => policy.RequireClaim(CookieAuthenticationService.PERMISSION_CLAIM_TYPE, permission));
 });
 services.AddCascadingAuthenticationState();
 services.AddRazorPages();

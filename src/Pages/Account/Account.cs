@@ -9,7 +9,6 @@ using SeldeLia.DevKit.Core.Extensions;
 using SeldeLia.DevKit.Core.Helpers;
 using SeldeLia.DevKit.Web.Blazor.Server.CookieAuthentication;
 using SeldeLia.DevKit.Web.Blazor.Server.Pages;
-using SeldeLia.DevKit.Web.Extensions;
 using SeldeLia.DevKit.Web.Filters;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;

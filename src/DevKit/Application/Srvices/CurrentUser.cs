@@ -1,7 +1,7 @@
 using System.Security.Claims;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Http;
-using SeldeLia.DevKit.Web.Extensions;
+using SeldeLia.DevKit.Web.Blazor.Server.CookieAuthentication;
 
 namespace SeldeLia.DevKit.Application.Srvices;
 
@@ -16,5 +16,5 @@ public class CurrentUser(IHttpContextAccessor httpContextAccessor, Authenticatio
 
     public string GetUserId() => User.FindFirstValue(ClaimTypes.NameIdentifier);
 
-    public bool HasPermission(string permission) => User.HasPermission(permission);
+    public bool HasPermission(string permission) => User.HasClaim(CookieAuthenticationService.PERMISSION_CLAIM_TYPE, permission);
 }

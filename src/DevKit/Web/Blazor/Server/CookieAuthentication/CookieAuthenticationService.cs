@@ -2,12 +2,17 @@ using System.Security.Claims;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Http;
-using SeldeLia.DevKit.Web.Extensions;
 
 namespace SeldeLia.DevKit.Web.Blazor.Server.CookieAuthentication;
 
 public class CookieAuthenticationService(IHttpContextAccessor httpContextAccessor) : ICookieAuthenticationService
 {
+    /// <summary>
+    /// The claim that carries one permission of an operator's roles; each permission is also a
+    /// policy of the same name.
+    /// </summary>
+    public const string PERMISSION_CLAIM_TYPE = "Permission";
+
     private HttpContext HttpContext => httpContextAccessor.HttpContext;
 
     public bool IsAuthenticated() => HttpContext.User.Identity?.IsAuthenticated == true;
@@ -27,7 +32,7 @@ public class CookieAuthenticationService(IHttpContextAccessor httpContextAccesso
             new(ClaimTypes.Role, role)
         };
         claims.AddRange((roles ?? []).Select(r => new Claim(ClaimTypes.Role, r)));
-        claims.AddRange((permissions ?? []).Select(p => new Claim(ClaimsPrincipalExtensions.PermissionClaimType, p)));
+        claims.AddRange((permissions ?? []).Select(p => new Claim(PERMISSION_CLAIM_TYPE, p)));
 
         var principal = new ClaimsPrincipal(new ClaimsIdentity(claims, CookieAuthenticationDefaults.AuthenticationScheme));
 
