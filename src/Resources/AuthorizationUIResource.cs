@@ -9,12 +9,14 @@ public class AuthorizationUIResource
     public const string All_UserFilters = nameof(All_UserFilters);
     public const string All_User_Orders_Link = nameof(All_User_Orders_Link);
     public const string All_User_Subscriptions_Link = nameof(All_User_Subscriptions_Link);
+    public const string Back_To_Login_Link = nameof(Back_To_Login_Link);
     public const string Ban_User_Confirmation = nameof(Ban_User_Confirmation);
     public const string Change_Email_Confirmation = nameof(Change_Email_Confirmation);
     public const string Change_Email_Page_Title = nameof(Change_Email_Page_Title);
     public const string Change_Mobile_Confirmation = nameof(Change_Mobile_Confirmation);
     public const string Change_Mobile_Page_Title = nameof(Change_Mobile_Page_Title);
     public const string Change_Name_Page_Title = nameof(Change_Name_Page_Title);
+    public const string ExternalLogin_Page_Title = nameof(ExternalLogin_Page_Title);
     public const string Login_Page_ForgotPassword_Btn = nameof(Login_Page_ForgotPassword_Btn);
     public const string Login_Page_Form_Title = nameof(Login_Page_Form_Title);
     public const string Login_Page_Invalid_Login = nameof(Login_Page_Invalid_Login);
@@ -25,6 +27,13 @@ public class AuthorizationUIResource
     public const string Operator_Update_Roles_Title = nameof(Operator_Update_Roles_Title);
     public const string Order_Items = nameof(Order_Items);
     public const string Register_Operator = nameof(Register_Operator);
+    public const string Register_Page_Submit_Btn = nameof(Register_Page_Submit_Btn);
+    public const string Register_Page_Title = nameof(Register_Page_Title);
+    public const string ResetPassword_Page_Submit_Btn = nameof(ResetPassword_Page_Submit_Btn);
+    public const string ResetPassword_Page_Title = nameof(ResetPassword_Page_Title);
+    public const string SendOtp_Page_Description = nameof(SendOtp_Page_Description);
+    public const string SendOtp_Page_Submit_Btn = nameof(SendOtp_Page_Submit_Btn);
+    public const string SendOtp_Page_Title = nameof(SendOtp_Page_Title);
     public const string Unban_User_Confirmation = nameof(Unban_User_Confirmation);
     public const string User_Details_Page_Title = nameof(User_Details_Page_Title);
     public const string User_Has_No_Mobile = nameof(User_Has_No_Mobile);
@@ -58,4 +67,8 @@ public class AuthorizationUIResource
     public const string User_Profile_Unban_Label = nameof(User_Profile_Unban_Label);
     public const string Users_Change_Password_Title = nameof(Users_Change_Password_Title);
     public const string Users_Index_Page_Title = nameof(Users_Index_Page_Title);
+    public const string VerifyOtp_Page_Code_Placeholder = nameof(VerifyOtp_Page_Code_Placeholder);
+    public const string VerifyOtp_Page_Sent_To = nameof(VerifyOtp_Page_Sent_To);
+    public const string VerifyOtp_Page_Submit_Btn = nameof(VerifyOtp_Page_Submit_Btn);
+    public const string VerifyOtp_Page_Title = nameof(VerifyOtp_Page_Title);
 }
