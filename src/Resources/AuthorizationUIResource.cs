@@ -24,7 +24,9 @@ public class AuthorizationUIResource
     public const string Login_Page_Submit_Btn = nameof(Login_Page_Submit_Btn);
     public const string Login_Page_Title = nameof(Login_Page_Title);
     public const string Mobile_Not_Set = nameof(Mobile_Not_Set);
+    public const string Operator_Details_Page_Title = nameof(Operator_Details_Page_Title);
     public const string Operator_Update_Roles_Title = nameof(Operator_Update_Roles_Title);
+    public const string Operators_Index_Page_Title = nameof(Operators_Index_Page_Title);
     public const string Order_Items = nameof(Order_Items);
     public const string Register_Operator = nameof(Register_Operator);
     public const string Register_Page_Submit_Btn = nameof(Register_Page_Submit_Btn);
