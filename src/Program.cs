@@ -2,6 +2,11 @@ using Blazored.Modal.Services;
 using Blazored.Toast;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;
+using Microsoft.AspNetCore.Authentication.Facebook;
+using Microsoft.AspNetCore.Authentication.Google;
+using Microsoft.AspNetCore.Authentication.MicrosoftAccount;
+using Microsoft.AspNetCore.Authentication.OAuth;
+using Microsoft.AspNetCore.Authentication.Twitter;
 using Microsoft.EntityFrameworkCore;
 using SeldeLia.DevKit.Application.Srvices;
 using SeldeLia.DevKit.Authorization.Domain.Users;
@@ -58,6 +63,28 @@ services.AddAuthentication(CookieAuthenticationDefaults.AuthenticationScheme)
     .AddFacebook(authorizationSettings)
     .AddTwitter(authorizationSettings);
 
+// A provider whose "SignInServer:<scheme>" setting holds an address signs in through the sign-in
+// server stand-in there (stubs/SignInServer); with the setting empty it keeps its own endpoints.
+void UseSignInServer<TOptions>(string scheme) where TOptions : OAuthOptions =>
+    services.PostConfigure<TOptions>(scheme, options =>
+    {
+        var address = configuration[$"SignInServer:{scheme}"];
+        if (string.IsNullOrEmpty(address))
+            return;
+
+        options.AuthorizationEndpoint = $"{address}/authorize";
+        options.TokenEndpoint = $"{address}/token";
+        options.UserInformationEndpoint = $"{address}/userinfo";
+        // The stand-in and this program speak plain HTTP on this machine, where a Secure cookie
+        // would not come back.
+        options.CorrelationCookie.SecurePolicy = CookieSecurePolicy.SameAsRequest;
+        options.CorrelationCookie.SameSite = SameSiteMode.Lax;
+    });
+UseSignInServer<GoogleOptions>(GoogleDefaults.AuthenticationScheme);
+UseSignInServer<MicrosoftAccountOptions>(MicrosoftAccountDefaults.AuthenticationScheme);
+UseSignInServer<FacebookOptions>("Facebook");
+UseSignInServer<TwitterOptions>("Twitter");
+
 // One policy per permission that a role grants; the operator's cookie carries its permissions.
 var permissions = (configuration.GetSection("Roles").Get<List<GetRoleContractDto>>() ?? []).SelectMany(r => r.Permissions).Distinct();
 services.AddAuthorization(options =>
@@ -101,6 +128,9 @@ app.UseAuthorization();
 app.UseAntiforgery();
 
 app.MapGet("/", () => Results.Redirect("/user/profile"));
+// The external provider's sign-in; it comes back to the external login callback page.
+app.MapGet("/externallogin/{provider}", (string provider, string returnUrl) =>
+    Results.Challenge(new AuthenticationProperties { RedirectUri = $"/externallogincallback?returnUrl={Uri.EscapeDataString(returnUrl ?? "")}" }, [provider]));
 app.MapRazorPages();
 app.MapRazorComponents<App>().AddInteractiveServerRenderMode();
 
