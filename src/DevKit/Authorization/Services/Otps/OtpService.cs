@@ -32,44 +32,14 @@ public class OtpService(AuthorizationDbContext db, OutboxSender sender) : IOtpSe
     /// <summary>
     /// The code goes only to one of the user's confirmed contacts.
     /// </summary>
-    public async Task<Result<CreatedEntityDto>> SendTwoFactorOtp(SendOtpDto input)
-    {
-        var user = await db.Users.FirstOrDefaultAsync(u => u.Id == input.UserId);
-
-        if (user is null)
-            return Result<CreatedEntityDto>.Failure("The user was not found.");
-
-        var confirmed = (input.Contact == user.Email && user.EmailConfirmed)
-                        || (input.Contact == user.Mobile && user.MobileConfirmed);
-
-        if (!confirmed)
-            return Result<CreatedEntityDto>.Failure("The code can only be sent to a confirmed email or mobile of yours.");
-
-        var otp = await Issue(user, OtpType.TwoFactor, input.Contact);
-
-        return Result<CreatedEntityDto>.Success(new CreatedEntityDto { EntityId = otp.Id }, $"A code was sent to {otp.Contact}.");
-    }
+    public Task<Result<CreatedEntityDto>> SendTwoFactorOtp(SendOtpDto input) =>
+        Send(input, OtpType.TwoFactor, true, "The code can only be sent to a confirmed email or mobile of yours.");
 
     /// <summary>
     /// The code goes only to the user's own email or mobile while it is unconfirmed.
     /// </summary>
-    public async Task<Result<CreatedEntityDto>> SendConfirmationOtp(SendOtpDto input)
-    {
-        var user = await db.Users.FirstOrDefaultAsync(u => u.Id == input.UserId);
-
-        if (user is null)
-            return Result<CreatedEntityDto>.Failure("The user was not found.");
-
-        var unconfirmed = (input.Contact == user.Email && !user.EmailConfirmed)
-                          || (!string.IsNullOrWhiteSpace(user.Mobile) && input.Contact == user.Mobile && !user.MobileConfirmed);
-
-        if (!unconfirmed)
-            return Result<CreatedEntityDto>.Failure("The code can only be sent to an unconfirmed email or mobile of yours.");
-
-        var otp = await Issue(user, OtpType.Confirmation, input.Contact);
-
-        return Result<CreatedEntityDto>.Success(new CreatedEntityDto { EntityId = otp.Id }, $"A code was sent to {otp.Contact}.");
-    }
+    public Task<Result<CreatedEntityDto>> SendConfirmationOtp(SendOtpDto input) =>
+        Send(input, OtpType.Confirmation, false, "The code can only be sent to an unconfirmed email or mobile of yours.");
 
     public async Task<Result<GetOtpDto>> GetOtpById(string otpId)
     {
@@ -139,6 +109,28 @@ public class OtpService(AuthorizationDbContext db, OutboxSender sender) : IOtpSe
         await sender.Send(contact, $"Your code is {otp.Code}. It can be used once, within {Lifetime.TotalMinutes} minutes.");
 
         return ToDto(otp);
+    }
+
+    /// <summary>
+    /// Issues the code when the contact is the user's own email or mobile in the confirmation
+    /// state the code type asks for.
+    /// </summary>
+    private async Task<Result<CreatedEntityDto>> Send(SendOtpDto input, OtpType type, bool confirmed, string refusal)
+    {
+        var user = await db.Users.FirstOrDefaultAsync(u => u.Id == input.UserId);
+
+        if (user is null)
+            return Result<CreatedEntityDto>.Failure("The user was not found.");
+
+        var ownContact = (input.Contact == user.Email && user.EmailConfirmed == confirmed)
+                         || (!string.IsNullOrWhiteSpace(user.Mobile) && input.Contact == user.Mobile && user.MobileConfirmed == confirmed);
+
+        if (!ownContact)
+            return Result<CreatedEntityDto>.Failure(refusal);
+
+        var otp = await Issue(user, type, input.Contact);
+
+        return Result<CreatedEntityDto>.Success(new CreatedEntityDto { EntityId = otp.Id }, $"A code was sent to {otp.Contact}.");
     }
 
     private static GetOtpDto ToDto(Otp otp) => new() { Id = otp.Id, Type = otp.Type, Contact = otp.Contact };
