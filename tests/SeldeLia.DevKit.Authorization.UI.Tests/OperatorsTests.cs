@@ -57,20 +57,21 @@ public class OperatorsTests(AppFactory app) : ComponentTests(app)
         page.Find("form").Submit();
         page.WaitForAssertion(() => Assert.Single(page.FindAll("tbody tr")));
 
-        page.FindAll("a").Single(a => a.TextContent == "Register operator").Click();
-        Modals.FindAll("input")[0].Change("listed-new@example.com");
-        Modals.FindAll("input")[1].Change("Listed New");
-        Modals.FindAll("input")[2].Change("secret1");
-        Modals.Find("form").Submit();
+        void RegisterInDialog(string email, string name)
+        {
+            page.FindAll("a").Single(a => a.TextContent == "Register operator").Click();
+            Modals.FindAll("input")[0].Change(email);
+            Modals.FindAll("input")[1].Change(name);
+            Modals.FindAll("input")[2].Change("secret1");
+            Modals.Find("form").Submit();
+        }
+
+        RegisterInDialog("listed-new@example.com", "Listed New");
 
         page.WaitForAssertion(() => Assert.Contains("Listed New", page.Markup));
         Assert.Empty(Modals.FindAll("form"));
 
-        page.FindAll("a").Single(a => a.TextContent == "Register operator").Click();
-        Modals.FindAll("input")[0].Change("listed-new@example.com");
-        Modals.FindAll("input")[1].Change("Again");
-        Modals.FindAll("input")[2].Change("secret1");
-        Modals.Find("form").Submit();
+        RegisterInDialog("listed-new@example.com", "Again");
         Toasts.WaitForAssertion(() => Assert.Contains("This email is already registered.", Toasts.Markup));
     }
 
