@@ -59,10 +59,7 @@ public class AccountPagesTests : IClassFixture<AppFactory>
     [Fact]
     public async Task TwoStepSignIn_SendsACodeToTheChosenContact_AndSignsInWithIt()
     {
-        var userId = await _app.Register("twostep@example.com");
-        await ConfirmEmail(userId, "twostep@example.com");
-        using (var scope = _app.Services.CreateScope())
-            await _app.Service<IAccountService>(scope).SetUserTwoFactor(userId, true);
+        await TwoStepUser("twostep@example.com");
 
         var browser = _app.Browser();
         Assert.Equal("/sendotp?returnUrl=%2F", (await browser.SignIn("twostep@example.com", "secret1")).Headers.Location!.OriginalString);
@@ -76,6 +73,22 @@ public class AccountPagesTests : IClassFixture<AppFactory>
 
         var verified = await browser.Post(verifyUrl, ("Input.Code", _app.LastCodeTo("twostep@example.com")), ("contact", "twostep@example.com"));
         Assert.Equal("/", verified.Headers.Location!.OriginalString);
+        Assert.Equal("OK", await browser.Open("/user/profile"));
+    }
+
+    [Fact]
+    public async Task TwoStepSignIn_StartsAfresh_AfterACodeLeftUnused()
+    {
+        await TwoStepUser("unused@example.com");
+        var left = _app.Browser();
+        await left.SignIn("unused@example.com", "secret1");
+        Assert.StartsWith("/verifyotp?token=", (await left.Post("/sendotp", ("Input.Contact", "unused@example.com"))).Headers.Location!.OriginalString);
+
+        var browser = _app.Browser();
+        Assert.Equal("/sendotp?returnUrl=%2F", (await browser.SignIn("unused@example.com", "secret1")).Headers.Location!.OriginalString);
+        var sent = await browser.Post("/sendotp", ("Input.Contact", "unused@example.com"));
+
+        await browser.Post(sent.Headers.Location!.OriginalString, ("Input.Code", _app.LastCodeTo("unused@example.com")), ("contact", "unused@example.com"));
         Assert.Equal("OK", await browser.Open("/user/profile"));
     }
 
@@ -135,6 +148,14 @@ public class AccountPagesTests : IClassFixture<AppFactory>
         Assert.Equal("The code has expired.", (await otpService.VerifyOtp(twoFactor, new VerifyOtpDto { Code = code })).Message);
 
         Assert.False((await otpService.SendTwoFactorOtp(SendOtpDto.Create(userId, "someone@else.com"))).IsSuccess);
+    }
+
+    private async Task TwoStepUser(string email)
+    {
+        var userId = await _app.Register(email);
+        await ConfirmEmail(userId, email);
+        using var scope = _app.Services.CreateScope();
+        await _app.Service<IAccountService>(scope).SetUserTwoFactor(userId, true);
     }
 
     private async Task ConfirmEmail(string userId, string email)

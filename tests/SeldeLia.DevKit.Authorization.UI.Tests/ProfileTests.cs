@@ -81,6 +81,8 @@ public class ProfileTests(AppFactory app) : ComponentTests(app)
     public async Task ConfirmEmail_SendsACode_AndTheCodePageConfirmsIt()
     {
         var profile = await OpenProfile("confirm@example.com");
+        var browser = App.Browser();
+        await browser.SignIn("confirm@example.com", "secret1");
 
         profile.FindAll("a").Single(a => a.TextContent.Trim() == "Confirm email").Click();
         Assert.Contains("A confirmation code will be sent to confirm@example.com. Continue?", Modals.Markup);
@@ -91,8 +93,6 @@ public class ProfileTests(AppFactory app) : ComponentTests(app)
         var verifyUrl = navigation.ToBaseRelativePath(navigation.Uri).Insert(0, "/");
         Assert.EndsWith("&returnUrl=/user/profile", verifyUrl);
 
-        var browser = App.Browser();
-        await browser.SignIn("confirm@example.com", "secret1");
         var verified = await browser.Post(verifyUrl, ("Input.Code", App.LastCodeTo("confirm@example.com")), ("contact", "confirm@example.com"));
         Assert.Equal("/user/profile", verified.Headers.Location!.OriginalString);
         Assert.True((await StoredUser()).Account.EmailConfirmed);

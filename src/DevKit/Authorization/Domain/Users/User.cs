@@ -7,8 +7,8 @@ public enum UserType
 }
 
 /// <summary>
-/// Active while no code is pending; issuing any code sets Pending, and a verified code sets
-/// Active again.
+/// Active while no code is pending; issuing any code sets Pending, and a verified code or a new
+/// accepted sign-in sets Active again.
 /// </summary>
 public enum TwoFactorState
 {

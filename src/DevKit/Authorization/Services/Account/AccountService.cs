@@ -115,8 +115,10 @@ public class AccountService(
             : Result.Success();
 
     /// <summary>
-    /// A banned user is refused. While email confirmation is forced and the email is unconfirmed,
-    /// a confirmation code is issued and returned with the user.
+    /// A banned user is refused. An accepted sign-in starts afresh: the two-factor state goes back
+    /// to Active, so a code left unused from an earlier attempt blocks nothing. While email
+    /// confirmation is forced and the email is unconfirmed, a confirmation code is then issued and
+    /// returned with the user.
     /// </summary>
     private async Task<Result<GetAuthenticationDto>> Authenticate(User user)
     {
@@ -125,11 +127,13 @@ public class AccountService(
 
         var authentication = new GetAuthenticationDto();
 
+        user.LastLoginTime = DateTime.Now;
+        await db.Users.Where(u => u.Id == user.Id).ExecuteUpdateAsync(s => s
+            .SetProperty(u => u.LastLoginTime, user.LastLoginTime)
+            .SetProperty(u => u.TwoFactorState, TwoFactorState.Active));
+
         if (authorizationSettings.Settings.ForceEmailConfirmationOnRegister && !user.EmailConfirmed)
             authentication.Otp = await otpService.Issue(user, OtpType.Confirmation, user.Email);
-
-        user.LastLoginTime = DateTime.Now;
-        await db.Users.Where(u => u.Id == user.Id).ExecuteUpdateAsync(s => s.SetProperty(u => u.LastLoginTime, user.LastLoginTime));
 
         authentication.User = GetUserDto.From(await db.Users.FirstAsync(u => u.Id == user.Id));
 

@@ -88,7 +88,7 @@ public class OtpService(AuthorizationDbContext db, OutboxSender sender) : IOtpSe
 
     /// <summary>
     /// Creates a six-digit code, sends it to the contact and sets the user's two-factor state to
-    /// Pending.
+    /// Pending, until a code is verified or the user's next accepted sign-in.
     /// </summary>
     public async Task<GetOtpDto> Issue(User user, OtpType type, string contact)
     {
