@@ -40,7 +40,8 @@ services.AddDbContext<AuthorizationDbContext>(options => options
 services.AddSingleton(new OutboxSender(configuration["OutboxFolder"]));
 services.AddScoped<OtpService>();
 services.AddScoped<IOtpService>(provider => provider.GetRequiredService<OtpService>());
-services.AddScoped<IAccountService, AccountService>();
+services.AddScoped<AccountService>();
+services.AddScoped<IAccountService>(provider => provider.GetRequiredService<AccountService>());
 services.AddScoped<IUserService, UserService>();
 services.AddScoped<IOperatorService, OperatorService>();
 services.AddSingleton<IRoleAccessorService, RoleAccessorService>();
@@ -100,25 +101,19 @@ var app = builder.Build();
 
 using (var scope = app.Services.CreateScope())
 {
-    var db = scope.ServiceProvider.GetRequiredService<AuthorizationDbContext>();
-    db.Database.EnsureCreated();
+    scope.ServiceProvider.GetRequiredService<AuthorizationDbContext>().Database.EnsureCreated();
 
-    // The operator from settings, so that the administration pages can be reached.
+    // The operator from settings, so that the administration pages can be reached; kept when a
+    // user already has its email.
     var firstOperator = configuration.GetSection("FirstOperator");
-    if (!db.Users.Any(u => u.Email == firstOperator["Email"]))
+    await scope.ServiceProvider.GetRequiredService<AccountService>().Register(new User
     {
-        var user = new User
-        {
-            Name = firstOperator["Name"],
-            Email = firstOperator["Email"],
-            EmailConfirmed = true,
-            Type = UserType.Operator,
-            Roles = firstOperator.GetSection("Roles").Get<List<string>>() ?? []
-        };
-        user.PasswordHash = AccountService.PasswordHasher.HashPassword(user, firstOperator["Password"]);
-        db.Users.Add(user);
-        db.SaveChanges();
-    }
+        Name = firstOperator["Name"],
+        Email = firstOperator["Email"],
+        EmailConfirmed = true,
+        Type = UserType.Operator,
+        Roles = firstOperator.GetSection("Roles").Get<List<string>>() ?? []
+    }, firstOperator["Password"]);
 }
 
 app.MapStaticAssets();

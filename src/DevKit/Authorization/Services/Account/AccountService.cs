@@ -36,7 +36,7 @@ public class AccountService(
     ICurrentUser currentUser,
     OutboxSender sender) : IAccountService
 {
-    public static readonly PasswordHasher<User> PasswordHasher = new();
+    private static readonly PasswordHasher<User> PasswordHasher = new();
 
     public async Task<Result<GetAuthenticationDto>> Login(UserLoginDto input)
     {
@@ -61,13 +61,25 @@ public class AccountService(
 
     public async Task<Result<GetAuthenticationDto>> RegisterUser(RegisterUserDto input)
     {
-        if (await FindByEmail(input.Email) is not null)
-            return Result<GetAuthenticationDto>.Failure("This email is already registered.");
+        var user = await Register(new User { Name = input.Name, Email = input.Email }, input.Password);
 
-        var user = new User { Name = input.Name, Email = input.Email };
-        user.PasswordHash = PasswordHasher.HashPassword(user, input.Password);
+        return user is null
+            ? Result<GetAuthenticationDto>.Failure("This email is already registered.")
+            : await Authenticate(user);
+    }
 
-        return await Authenticate(await Create(user));
+    /// <summary>
+    /// Stores the user with the password hashed, unless the email is already registered (then
+    /// null). Operators, the first one at start among them, are registered the same way.
+    /// </summary>
+    public async Task<User> Register(User user, string password)
+    {
+        if (await FindByEmail(user.Email) is not null)
+            return null;
+
+        user.PasswordHash = PasswordHasher.HashPassword(user, password);
+
+        return await Create(user);
     }
 
     /// <summary>

@@ -22,7 +22,7 @@ public interface IOperatorService
     Task<Result> UpdateRoles(string userId, UpdateOperatorRolesDto input);
 }
 
-public class OperatorService(AuthorizationDbContext db, IRoleAccessorService roleAccessorService) : IOperatorService
+public class OperatorService(AuthorizationDbContext db, IRoleAccessorService roleAccessorService, AccountService accountService) : IOperatorService
 {
     /// <summary>
     /// The operator's roles and the union of the permissions those roles grant.
@@ -59,19 +59,10 @@ public class OperatorService(AuthorizationDbContext db, IRoleAccessorService rol
         return Result<SearchOutputDto<GetUserDto>>.Success(await UserService.Page(operators, input.FromDateTime, input.ToDateTime, input.SortOrder, input.PageNumber, input.RecordsPerPage));
     }
 
-    public async Task<Result> RegisterOperator(RegisterOperatorDto input)
-    {
-        if (await db.Users.AnyAsync(u => u.Email == input.Email))
-            return Result.Failure("This email is already registered.");
-
-        var user = new User { Name = input.Name, Email = input.Email, Type = UserType.Operator };
-        user.PasswordHash = AccountService.PasswordHasher.HashPassword(user, input.Password);
-
-        db.Users.Add(user);
-        await db.SaveChangesAsync();
-
-        return Result.Success("The operator was registered.");
-    }
+    public async Task<Result> RegisterOperator(RegisterOperatorDto input) =>
+        await accountService.Register(new User { Name = input.Name, Email = input.Email, Type = UserType.Operator }, input.Password) is null
+            ? Result.Failure("This email is already registered.")
+            : Result.Success("The operator was registered.");
 
     /// <summary>
     /// Stores exactly the ticked roles that the role list knows.
