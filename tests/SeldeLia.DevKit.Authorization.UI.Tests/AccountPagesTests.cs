@@ -103,6 +103,9 @@ public class AccountPagesTests : IClassFixture<AppFactory>
         await browser.SignIn("unconfirmed@example.com", "secret1");
 
         Assert.Equal("/non-existent-page", await browser.Open("/sendotp"));
+
+        var withoutSession = await _app.Browser().PostFrom("/register", "/sendotp", ("Input.Contact", "unconfirmed@example.com"));
+        Assert.Equal("/non-existent-page", withoutSession.Headers.Location!.OriginalString);
     }
 
     [Fact]

@@ -63,9 +63,14 @@ public class Browser(HttpClient client)
 {
     public Task<HttpResponseMessage> Get(string url) => client.GetAsync(url);
 
-    public async Task<HttpResponseMessage> Post(string url, params (string Name, string Value)[] fields)
+    public Task<HttpResponseMessage> Post(string url, params (string Name, string Value)[] fields) => PostFrom(url, url, fields);
+
+    /// <summary>
+    /// Posts with the antiforgery token of another page, for a page that doesn't show its form.
+    /// </summary>
+    public async Task<HttpResponseMessage> PostFrom(string formPage, string url, params (string Name, string Value)[] fields)
     {
-        var page = await client.GetStringAsync(url);
+        var page = await client.GetStringAsync(formPage);
         var token = Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
 
         var form = fields.Select(f => new KeyValuePair<string, string>(f.Name, f.Value)).Append(new("__RequestVerificationToken", token));

@@ -51,6 +51,7 @@ public class ExternalSignInTests
         var login = await (await enabled.Browser().Get("/login?returnUrl=/")).Content.ReadAsStringAsync();
         Assert.Contains("href=\"/externallogin/Google?returnUrl=%2F\"", login);
         Assert.DoesNotContain("/externallogin/", await (await disabled.Browser().Get("/login?returnUrl=/")).Content.ReadAsStringAsync());
+        Assert.Contains("The external sign-in gave no email.", await (await disabled.Browser().Get("/externallogincallback")).Content.ReadAsStringAsync());
     }
 
     [Theory]

@@ -216,6 +216,14 @@ namespace SeldeLia.DevKit.Authorization.UI.Pages.Account
         public async Task<IActionResult> OnGet([FromQuery] string returnUrl = "")
         {
             var emailClaim = User.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Email);
+
+            if (emailClaim is null)
+            {
+                ParseResultToViewData(Result.Failure("The external sign-in gave no email."));
+
+                return Page();
+            }
+
             var name = GetName(emailClaim.Value);
             var loginResult = await _accountService.LoginOrRegisterWithoutPassword(emailClaim.Value, name);
 
@@ -429,8 +437,22 @@ namespace SeldeLia.DevKit.Authorization.UI.Pages.Account
             // The user id always comes from session, so any id posted with the form is
             // overwritten.
             Input.UserId = GetUserIdFromSession();
+
+            if (Input.UserId.IsNullOrEmptyOrWhiteSpace())
+                return LocalRedirect("/non-existent-page");
             
             var userResult = await _userService.GetUserById(Input.UserId);
+
+            if (!userResult.IsSuccess)
+            {
+                ParseResultToViewData(userResult);
+
+                return Page();
+            }
+
+            // The same full two-factor check as the page itself.
+            if (!TwoFactorIsEnabled(userResult.Value))
+                return LocalRedirect("/non-existent-page");
 
             // Contacts are filled before validation so a failed post can show the form again with
             // its choices.

@@ -32,6 +32,13 @@ public class ExternalLoginCallbackModel : AccountPageModel
     {
         var emailClaim = User.Claims.FirstOrDefault(c => c.Type == ClaimTypes.Email);
 
+        if (emailClaim is null)
+        {
+            ParseResultToViewData(Result.Failure("The external sign-in gave no email."));
+
+            return Page();
+        }
+
         var loginResult = await _accountService.LoginOrRegisterWithoutPassword(emailClaim.Value);
 
         if (!loginResult.IsSuccess)

@@ -88,7 +88,25 @@ public class SendOtp : AccountPageModel
         // The user id comes from the session and overwrites any value bound from the form.
         Input.UserId = GetUserIdFromSession();
 
+        if (Input.UserId.IsNullOrEmptyOrWhiteSpace())
+        {
+            return LocalRedirect("/non-existent-page");
+        }
+
         var user = await _userService.GetUserById(Input.UserId);
+
+        if (!user.IsSuccess)
+        {
+            ParseResultToViewData(user);
+
+            return Page();
+        }
+
+        // The same full two-factor check as the page itself.
+        if (!TwoFactorIsEnabled(user.Value))
+        {
+            return LocalRedirect("/non-existent-page");
+        }
 
         // Contacts are rebuilt before validation so a re-rendered form still lists them.
         CreateContactsViewData(user.Value);
