@@ -95,6 +95,10 @@ public class OperatorsTests(AppFactory app) : ComponentTests(app)
         var stored = await Service<AuthorizationDbContext>().Users.SingleAsync(u => u.Id == id);
         Assert.Equal(["Support"], stored.Roles);
 
+        var otherId = await RegisterOperator("other-roles@example.com", "Other Op", "Auditor");
+        roles.Render(p => p.Add(r => r.UserId, otherId));
+        roles.WaitForAssertion(() => Assert.True(roles.Find("#role-auditor").HasAttribute("checked")));
+
         await browser.Get("/logout");
         await browser.SignIn("roles@example.com", "secret1");
         Assert.Equal("OK", await browser.Open("/users"));

@@ -91,6 +91,10 @@ public class UsersTests(AppFactory app) : ComponentTests(app)
         page.FindAll("a").Single(a => a.TextContent.Trim() == "Unban").Click();
         ClickInDialog("Confirm");
         page.WaitForAssertion(() => Assert.False(Service<IUserService>().GetUserById(userId).Result.Value.Account.IsBanned));
+
+        var otherId = await App.Register("other@example.com");
+        page.Render(p => p.Add(d => d.UserId, otherId));
+        page.WaitForAssertion(() => Assert.Contains("other@example.com", page.Markup));
     }
 
     [Fact]

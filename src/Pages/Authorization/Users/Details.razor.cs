@@ -372,10 +372,10 @@ public class Details : ComponentBase
     }
 
     /// <summary>
-    /// This runs once per component instance. If navigation only changes UserId, the instance is
-    /// reused and the user is not reloaded here.
+    /// This runs whenever the parameters are set, so the user is reloaded too when navigation
+    /// only changes UserId and the instance is reused.
     /// </summary>
-    protected override async Task OnInitializedAsync()
+    protected override async Task OnParametersSetAsync()
     {
         await GetUser();
     }

@@ -87,7 +87,7 @@ public partial class UpdateOperatorRoles : ComponentBase
     /// </summary>
     private IEnumerable<string> OperatorRoles { get; set; }
 
-    protected override async Task OnInitializedAsync()
+    protected override async Task OnParametersSetAsync()
     {
         // Order matters: PreselectOperatorRoles reads OperatorRoles, so it must run after
         // GetOperatorRoles has finished.
@@ -98,7 +98,7 @@ public partial class UpdateOperatorRoles : ComponentBase
 
     private async Task GetOperatorRoles()
     {
-        // UserId must already be set by the parent before initialization.
+        // UserId must already be set by the parent when the parameters are set.
         var result = await OperatorService.GetOperator(UserId);
         if (result.IsSuccess)
         {

@@ -84,7 +84,7 @@ public class UserDetails : ComponentBase
 
     #region Actions
 
-    protected override async Task OnInitializedAsync()
+    protected override async Task OnParametersSetAsync()
     {
         await GetUser();
     }
