@@ -2,6 +2,7 @@ using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using SeldeLia.DevKit.Authorization.Dtos.Account;
+using SeldeLia.DevKit.Authorization.Infrastructure;
 using SeldeLia.DevKit.Authorization.Services.Account;
 using SeldeLia.DevKit.Authorization.Services.Users;
 using SeldeLia.DevKit.Authorization.UI.Pages.Users;
@@ -96,6 +97,24 @@ public class ProfileTests(AppFactory app) : ComponentTests(app)
         var verified = await browser.Post(verifyUrl, ("Input.Code", App.LastCodeTo("confirm@example.com")), ("contact", "confirm@example.com"));
         Assert.Equal("/user/profile", verified.Headers.Location!.OriginalString);
         Assert.True((await StoredUser()).Account.EmailConfirmed);
+    }
+
+    [Fact]
+    public async Task ConfirmEmail_IsOffered_WhileEmailConfirmationIsForced()
+    {
+        var settings = Service<AuthorizationSettings>().Settings;
+        (settings.EnableMobileConfirmation, settings.ForceEmailConfirmationOnRegister) = (false, true);
+
+        try
+        {
+            var profile = await OpenProfile("forced@example.com");
+
+            Assert.Contains("Confirm email", profile.Markup);
+        }
+        finally
+        {
+            (settings.EnableMobileConfirmation, settings.ForceEmailConfirmationOnRegister) = (true, false);
+        }
     }
 
     [Fact]

@@ -186,7 +186,7 @@ namespace SeldeLia.DevKit.Authorization.UI.Pages.Users
             OpenCard(builder, AuthorizationLocalizer[AuthorizationResource.User_Email]);
             AddCardValue(builder, User.Email);
 
-            if (AuthorizationSettings.Settings.EnableMobileConfirmation)
+            if (AuthorizationSettings.Settings.EnableMobileConfirmation || AuthorizationSettings.Settings.ForceEmailConfirmationOnRegister)
                 AddConfirmationStatus(builder, User.Account.EmailConfirmed, User.Email, AuthorizationUILocalizer[AuthorizationUIResource.User_Profile_Confirm_Email_Btn]);
 
             builder.CloseElement();

@@ -104,7 +104,7 @@ namespace SeldeLia.DevKit.Authorization.UI.Pages.Authorization.Users
             builder.AddAttribute(20, "class", "mb-0");
             builder.AddContent(21, User.Email);
             builder.CloseElement();
-            if (AuthorizationSettings.Settings.EnableMobileConfirmation)
+            if (AuthorizationSettings.Settings.EnableMobileConfirmation || AuthorizationSettings.Settings.ForceEmailConfirmationOnRegister)
             {
                 builder.OpenElement(22, "small");
                 builder.AddAttribute(23, "class", "text-muted");
