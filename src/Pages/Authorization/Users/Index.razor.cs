@@ -144,10 +144,10 @@ public class Index : ComponentBase, IDisposable
     {
         if (messageKey == "USER_REGISTERED")
         {
-            await GetUsers();
+            await InvokeAsync(GetUsers);
             // Needed because this event does not come through a Blazor callback, so no re-render
             // happens on its own.
-            StateHasChanged();
+            await InvokeAsync(StateHasChanged);
         }
     }
 

@@ -90,52 +90,54 @@ public class ChangePassword : ComponentBase
             formBuilder.OpenElement(15, "div");
             formBuilder.AddAttribute(16, "class", "form-group p-2");
             formBuilder.OpenComponent<InputText>(17);
-            formBuilder.AddComponentParameter(18, "placeholder", AuthorizationUILocalizer[AuthorizationUIResource.User_Profile_Change_OldPassword_Placeholder]);
-            formBuilder.AddComponentParameter(19, "class", "form-control");
+            formBuilder.AddComponentParameter(18, "type", "password");
+            formBuilder.AddComponentParameter(19, "placeholder", AuthorizationUILocalizer[AuthorizationUIResource.User_Profile_Change_OldPassword_Placeholder]);
+            formBuilder.AddComponentParameter(20, "class", "form-control");
             // InputText does not declare autocomplete, so it is passed through as an extra
             // attribute onto the rendered input element.
-            formBuilder.AddComponentParameter(20, "autocomplete", "off");
-            formBuilder.AddComponentParameter(21, "Value", Input.OldPassword);
-            formBuilder.AddComponentParameter(22, "ValueChanged", EventCallback.Factory.Create<string>(this, value => Input.OldPassword = value));
-            formBuilder.AddComponentParameter(23, "ValueExpression", (Expression<Func<string>>)(() => Input.OldPassword));
+            formBuilder.AddComponentParameter(21, "autocomplete", "off");
+            formBuilder.AddComponentParameter(22, "Value", Input.OldPassword);
+            formBuilder.AddComponentParameter(23, "ValueChanged", EventCallback.Factory.Create<string>(this, value => Input.OldPassword = value));
+            formBuilder.AddComponentParameter(24, "ValueExpression", (Expression<Func<string>>)(() => Input.OldPassword));
             formBuilder.CloseComponent();
-            formBuilder.AddMarkupContent(24, "\r\n                ");
-            formBuilder.OpenComponent<ValidationMessage<string>>(25);
-            formBuilder.AddComponentParameter(26, "For", (Expression<Func<string>>)(() => Input.OldPassword));
-            formBuilder.AddComponentParameter(27, "class", "text-danger");
+            formBuilder.AddMarkupContent(25, "\r\n                ");
+            formBuilder.OpenComponent<ValidationMessage<string>>(26);
+            formBuilder.AddComponentParameter(27, "For", (Expression<Func<string>>)(() => Input.OldPassword));
+            formBuilder.AddComponentParameter(28, "class", "text-danger");
             formBuilder.CloseComponent();
             formBuilder.CloseElement();
-            formBuilder.AddMarkupContent(28, "\r\n\r\n            ");
+            formBuilder.AddMarkupContent(29, "\r\n\r\n            ");
 
-            formBuilder.OpenElement(29, "div");
-            formBuilder.AddAttribute(30, "class", "form-group p-2");
+            formBuilder.OpenElement(30, "div");
+            formBuilder.AddAttribute(31, "class", "form-group p-2");
             // The new-password field mirrors the old one. Value, ValueChanged and ValueExpression
             // must all point at Input.NewPassword, or its validation message will not attach to
             // this field.
-            formBuilder.OpenComponent<InputText>(31);
-            formBuilder.AddComponentParameter(32, "placeholder", AuthorizationUILocalizer[AuthorizationUIResource.User_Profile_Change_NewPassword_Placeholder]);
-            formBuilder.AddComponentParameter(33, "class", "form-control");
-            formBuilder.AddComponentParameter(34, "autocomplete", "off");
-            formBuilder.AddComponentParameter(35, "Value", Input.NewPassword);
-            formBuilder.AddComponentParameter(36, "ValueChanged", EventCallback.Factory.Create<string>(this, value => Input.NewPassword = value));
-            formBuilder.AddComponentParameter(37, "ValueExpression", (Expression<Func<string>>)(() => Input.NewPassword));
+            formBuilder.OpenComponent<InputText>(32);
+            formBuilder.AddComponentParameter(33, "type", "password");
+            formBuilder.AddComponentParameter(34, "placeholder", AuthorizationUILocalizer[AuthorizationUIResource.User_Profile_Change_NewPassword_Placeholder]);
+            formBuilder.AddComponentParameter(35, "class", "form-control");
+            formBuilder.AddComponentParameter(36, "autocomplete", "off");
+            formBuilder.AddComponentParameter(37, "Value", Input.NewPassword);
+            formBuilder.AddComponentParameter(38, "ValueChanged", EventCallback.Factory.Create<string>(this, value => Input.NewPassword = value));
+            formBuilder.AddComponentParameter(39, "ValueExpression", (Expression<Func<string>>)(() => Input.NewPassword));
             formBuilder.CloseComponent();
-            formBuilder.AddMarkupContent(38, "\r\n                ");
-            formBuilder.OpenComponent<ValidationMessage<string>>(39);
-            formBuilder.AddComponentParameter(40, "For", (Expression<Func<string>>)(() => Input.NewPassword));
-            formBuilder.AddComponentParameter(41, "class", "text-danger");
+            formBuilder.AddMarkupContent(40, "\r\n                ");
+            formBuilder.OpenComponent<ValidationMessage<string>>(41);
+            formBuilder.AddComponentParameter(42, "For", (Expression<Func<string>>)(() => Input.NewPassword));
+            formBuilder.AddComponentParameter(43, "class", "text-danger");
             formBuilder.CloseComponent();
             formBuilder.CloseElement();
-            formBuilder.AddMarkupContent(42, "\r\n\r\n            ");
+            formBuilder.AddMarkupContent(44, "\r\n\r\n            ");
 
-            formBuilder.OpenElement(43, "div");
-            formBuilder.AddAttribute(44, "class", "form-group p-2");
-            formBuilder.OpenElement(45, "button");
-            formBuilder.AddAttribute(46, "type", "submit");
+            formBuilder.OpenElement(45, "div");
+            formBuilder.AddAttribute(46, "class", "form-group p-2");
+            formBuilder.OpenElement(47, "button");
+            formBuilder.AddAttribute(48, "type", "submit");
             // There is only a submit button here. With no cancel link, the card stays on screen
             // after every attempt.
-            formBuilder.AddAttribute(47, "class", "btn btn-success mr-1");
-            formBuilder.AddContent(48, (string)AuthorizationUILocalizer[AuthorizationUIResource.User_Profile_Change_Btn]);
+            formBuilder.AddAttribute(49, "class", "btn btn-success mr-1");
+            formBuilder.AddContent(50, (string)AuthorizationUILocalizer[AuthorizationUIResource.User_Profile_Change_Btn]);
             formBuilder.CloseElement();
             formBuilder.CloseElement();
         }));
