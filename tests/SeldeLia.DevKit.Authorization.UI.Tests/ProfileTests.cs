@@ -103,6 +103,7 @@ public class ProfileTests(AppFactory app) : ComponentTests(app)
     public async Task ConfirmEmail_IsOffered_WhileEmailConfirmationIsForced()
     {
         var settings = Service<AuthorizationSettings>().Settings;
+        var started = (settings.EnableMobileConfirmation, settings.ForceEmailConfirmationOnRegister);
         (settings.EnableMobileConfirmation, settings.ForceEmailConfirmationOnRegister) = (false, true);
 
         try
@@ -113,7 +114,7 @@ public class ProfileTests(AppFactory app) : ComponentTests(app)
         }
         finally
         {
-            (settings.EnableMobileConfirmation, settings.ForceEmailConfirmationOnRegister) = (true, false);
+            (settings.EnableMobileConfirmation, settings.ForceEmailConfirmationOnRegister) = started;
         }
     }
 
