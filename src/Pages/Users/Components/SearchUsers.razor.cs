@@ -113,7 +113,7 @@ public class SearchUsers : ComponentBase
                 foreach (Enum filter in Enum.GetValues(typeof(UserFilter)))
                 {
                     optionsBuilder.OpenElement(26, "option");
-                    optionsBuilder.AddAttribute(27, "value", (object)filter);
+                    optionsBuilder.AddAttribute(27, "value", filter);
                     optionsBuilder.AddContent(28, DataAnnotationExtension.GetEnumDisplayName(filter));
                     optionsBuilder.CloseElement();
                 }
@@ -136,7 +136,7 @@ public class SearchUsers : ComponentBase
                 foreach (Enum order in Enum.GetValues(typeof(SortOrder)))
                 {
                     optionsBuilder.OpenElement(38, "option");
-                    optionsBuilder.AddAttribute(39, "value", (object)order);
+                    optionsBuilder.AddAttribute(39, "value", order);
                     optionsBuilder.AddContent(40, DataAnnotationExtension.GetEnumDisplayName(order));
                     optionsBuilder.CloseElement();
                 }

@@ -183,7 +183,7 @@ public class UserDetails : ComponentBase
             builder.AddAttribute(41, "class", "badge text-bg-success");
             builder.AddContent(42, User.OrdersCount);
             builder.AddContent(43, " ");
-            builder.AddContent(44, (string)AuthorizationUILocalizer[AuthorizationUIResource.Order_Items]);
+            builder.AddContent(44, AuthorizationUILocalizer[AuthorizationUIResource.Order_Items]);
             builder.CloseElement();
             builder.CloseElement();
             AddLink(builder, 45, "/payment/orders/user/" + User.Id, AuthorizationUILocalizer[AuthorizationUIResource.All_User_Orders_Link]);
@@ -197,14 +197,14 @@ public class UserDetails : ComponentBase
             {
                 builder.OpenElement(64, "span");
                 builder.AddAttribute(65, "class", "badge text-bg-success");
-                builder.AddContent(66, (string)AuthorizationLocalizer[AuthorizationResource.ActiveSubscription]);
+                builder.AddContent(66, AuthorizationLocalizer[AuthorizationResource.ActiveSubscription]);
                 builder.CloseElement();
             }
             else
             {
                 builder.OpenElement(67, "span");
                 builder.AddAttribute(68, "class", "badge text-bg-danger");
-                builder.AddContent(69, (string)AuthorizationLocalizer[AuthorizationResource.NoSubscription]);
+                builder.AddContent(69, AuthorizationLocalizer[AuthorizationResource.NoSubscription]);
                 builder.CloseElement();
             }
             builder.CloseElement();
@@ -231,7 +231,7 @@ public class UserDetails : ComponentBase
         if (!StringExtensions.IsNullOrEmptyOrWhiteSpace(User.Mobile))
             AddParagraph(builder, 109, "mb-0", User.Mobile);
         else
-            AddParagraph(builder, 112, "text-muted mb-0", (string)AuthorizationUILocalizer[AuthorizationUIResource.User_Has_No_Mobile]);
+            AddParagraph(builder, 112, "text-muted mb-0", AuthorizationUILocalizer[AuthorizationUIResource.User_Has_No_Mobile]);
         builder.OpenElement(115, "small");
         if (User.Account.MobileConfirmed)
             AddStatus(builder, 116, "text-success", "bi-check-circle", AuthorizationUILocalizer[AuthorizationUIResource.User_Profile_Confirmed_Label]);

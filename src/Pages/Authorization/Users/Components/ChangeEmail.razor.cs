@@ -106,7 +106,7 @@ public class ChangeEmail : ComponentBase
             formBuilder.OpenElement(21, "button");
             formBuilder.AddAttribute(22, "type", "submit");
             formBuilder.AddAttribute(23, "class", "btn btn-primary mr-1");
-            formBuilder.AddContent(24, (string)AuthorizationUILocalizer[AuthorizationUIResource.User_Profile_Change_Btn]);
+            formBuilder.AddContent(24, AuthorizationUILocalizer[AuthorizationUIResource.User_Profile_Change_Btn]);
             formBuilder.CloseElement();
             formBuilder.AddMarkupContent(25, "\r\n        ");
             formBuilder.OpenElement(26, "a");
@@ -114,7 +114,7 @@ public class ChangeEmail : ComponentBase
             // without submitting the form.
             formBuilder.AddAttribute(27, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ModalInstance.CancelAsync()));
             formBuilder.AddAttribute(28, "class", "btn btn-warning text-dark mr-1");
-            formBuilder.AddContent(29, (string)BlazorServerLocalizer[BlazorServerResource.Confirm_Dialog_Cancel_Btn]);
+            formBuilder.AddContent(29, BlazorServerLocalizer[BlazorServerResource.Confirm_Dialog_Cancel_Btn]);
             formBuilder.CloseElement();
             formBuilder.CloseElement();
         }));

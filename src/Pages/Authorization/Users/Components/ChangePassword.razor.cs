@@ -69,7 +69,7 @@ public class ChangePassword : ComponentBase
         builder.OpenElement(2, "div");
         builder.AddAttribute(3, "class", "card-header");
         builder.OpenElement(4, "h5");
-        builder.AddContent(5, (string)AuthorizationUILocalizer[AuthorizationUIResource.Users_Change_Password_Title]);
+        builder.AddContent(5, AuthorizationUILocalizer[AuthorizationUIResource.Users_Change_Password_Title]);
         builder.CloseElement();
         builder.CloseElement();
         builder.AddMarkupContent(6, "\r\n    ");
@@ -137,7 +137,7 @@ public class ChangePassword : ComponentBase
             // There is only a submit button here. With no cancel link, the card stays on screen
             // after every attempt.
             formBuilder.AddAttribute(49, "class", "btn btn-success mr-1");
-            formBuilder.AddContent(50, (string)AuthorizationUILocalizer[AuthorizationUIResource.User_Profile_Change_Btn]);
+            formBuilder.AddContent(50, AuthorizationUILocalizer[AuthorizationUIResource.User_Profile_Change_Btn]);
             formBuilder.CloseElement();
             formBuilder.CloseElement();
         }));
