@@ -89,7 +89,7 @@ public partial class SearchOperators: ComponentBase
         await GetAllRoles();
     }
 
-    private async Task HandleSearchUsers()
+    private async Task HandleSearchOperators()
     {
         // Every new search restarts at page 1, because changed filters change the result set and
         // an earlier page number could point past its end.
