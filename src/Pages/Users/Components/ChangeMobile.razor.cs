@@ -54,15 +54,15 @@ public partial class ChangeMobile
     /// </summary>
     async Task ChangeUserMobile()
     {
-        var options = new ModalParameters();
+        var parameters = new ModalParameters();
         var message = AuthorizationUILocalizer[AuthorizationUIResource.Change_Mobile_Confirmation];
         // The key must match a ConfirmDialog parameter. The cast passes plain text instead of the
         // LocalizedString.
-        options.Add("Message", (string)message);
+        parameters.Add("Message", (string)message);
 
         var resultModal = await this.ModalService
             .Show<ConfirmDialog>(BlazorServerLocalizer[BlazorServerResource.Confirm_Dialog_Title],
-                options, new ModalOptions { Class = "blazored-modal width-xs-90 width-md-50" }).Result;
+                parameters, new ModalOptions { Class = "blazored-modal width-xs-90 width-md-50" }).Result;
         // Cancelling the confirmation leaves the mobile number unchanged and this form open.
         if (resultModal.Cancelled) return;
         
