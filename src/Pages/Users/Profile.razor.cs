@@ -9,6 +9,7 @@ using SeldeLia.DevKit.Authorization.Services.Operators;
 using SeldeLia.DevKit.Authorization.Services.Otps;
 using SeldeLia.DevKit.Authorization.Services.Users;
 using SeldeLia.DevKit.Authorization.UI.Pages.Users.Components;
+using SeldeLia.DevKit.Authorization.UI.Helpers;
 using SeldeLia.DevKit.Authorization.UI.Resources;
 using SeldeLia.DevKit.Core.Extensions;
 using SeldeLia.DevKit.Core.Helpers;
@@ -395,7 +396,7 @@ namespace SeldeLia.DevKit.Authorization.UI.Pages.Users
         /// </summary>
         private async void HandleReceivedMessage(string messageKey)
         {
-            if(messageKey == "EMAIL_CHANGED" || messageKey == "MOBILE_CHANGED" || messageKey == "NAME_CHANGED")
+            if(messageKey == Constants.EMAIL_CHANGED || messageKey == Constants.MOBILE_CHANGED || messageKey == Constants.NAME_CHANGED)
             {
                 await GetCurrentUser();
                 StateHasChanged();

@@ -5,6 +5,7 @@ using SeldeLia.DevKit.Authorization.Services.Otps;
 using SeldeLia.DevKit.Authorization.Services.Roles;
 using SeldeLia.DevKit.Authorization.Services.Users;
 using SeldeLia.DevKit.Authorization.UI.Pages.Authorization.Users.Components;
+using SeldeLia.DevKit.Authorization.UI.Helpers;
 using SeldeLia.DevKit.Authorization.UI.Resources;
 using SeldeLia.DevKit.Web.Blazor.Server;
 using SeldeLia.DevKit.Web.Blazor.Server.Components;
@@ -142,7 +143,7 @@ public class Index : ComponentBase, IDisposable
     /// </summary>
     private async void HandleReceivedMessage(string messageKey)
     {
-        if (messageKey == "USER_REGISTERED")
+        if (messageKey == AuthorizationMessageKeys.USER_REGISTERED)
         {
             await InvokeAsync(GetUsers);
             // Needed because this event does not come through a Blazor callback, so no re-render

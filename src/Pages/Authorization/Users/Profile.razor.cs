@@ -11,6 +11,7 @@ using SeldeLia.DevKit.Authorization.Services.Otps;
 using SeldeLia.DevKit.Authorization.Services.Roles;
 using SeldeLia.DevKit.Authorization.Services.Users;
 using SeldeLia.DevKit.Authorization.UI.Pages.Authorization.Users.Components;
+using SeldeLia.DevKit.Authorization.UI.Helpers;
 using SeldeLia.DevKit.Authorization.UI.Resources;
 using SeldeLia.DevKit.Core.Models;
 using SeldeLia.DevKit.Core.Resources;
@@ -389,7 +390,7 @@ namespace SeldeLia.DevKit.Authorization.UI.Pages.Authorization.Users
         /// </summary>
         private async void HandleReceivedMessage(string messageKey)
         {
-            if (messageKey == "EMAIL_CHANGED" || messageKey == "MOBILE_CHANGED")
+            if (messageKey == AuthorizationMessageKeys.EMAIL_CHANGED || messageKey == AuthorizationMessageKeys.MOBILE_CHANGED)
             {
                 await GetCurrentUser();
                 // This call comes from a service event, not a UI event, so Blazor does not

@@ -8,6 +8,7 @@ using SeldeLia.DevKit.Authorization.Services.Account;
 using SeldeLia.DevKit.Authorization.Services.Operators;
 using SeldeLia.DevKit.Authorization.Services.Otps;
 using SeldeLia.DevKit.Authorization.Services.Users;
+using SeldeLia.DevKit.Authorization.UI.Helpers;
 using SeldeLia.DevKit.Authorization.UI.Resources;
 using SeldeLia.DevKit.Core.Resources;
 using SeldeLia.DevKit.Web.Blazor.Server;
@@ -71,7 +72,7 @@ public partial class ChangeMobile
         // empty payload, then close.
         var result = (await UserService.ChangeMobile(Input))
                 .ShowErrorToast(ToastService)
-                .PublishMessage(MessageService, "MOBILE_CHANGED", "");
+                .PublishMessage(MessageService, Constants.MOBILE_CHANGED, "");
         result.CloseModal(ModalInstance);
     }
 }

@@ -7,6 +7,7 @@ using SeldeLia.DevKit.Authorization.Services.Account;
 using SeldeLia.DevKit.Authorization.Services.Operators;
 using SeldeLia.DevKit.Authorization.Services.Otps;
 using SeldeLia.DevKit.Authorization.Services.Users;
+using SeldeLia.DevKit.Authorization.UI.Helpers;
 using SeldeLia.DevKit.Authorization.UI.Resources;
 using SeldeLia.DevKit.Core.Resources;
 using SeldeLia.DevKit.Web.Blazor.Server;
@@ -56,7 +57,7 @@ public partial class ChangeName
         // empty payload, then close.
         var result = (await UserService.ChangeName(Input))
             .ShowErrorToast(ToastService)
-            .PublishMessage(MessageService, "NAME_CHANGED", "");
+            .PublishMessage(MessageService, Constants.NAME_CHANGED, "");
         result.CloseModal(ModalInstance);
     }
 }

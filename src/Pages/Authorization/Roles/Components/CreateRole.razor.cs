@@ -8,6 +8,7 @@ using SeldeLia.DevKit.Authorization.Services.Account;
 using SeldeLia.DevKit.Authorization.Services.Otps;
 using SeldeLia.DevKit.Authorization.Services.Roles;
 using SeldeLia.DevKit.Authorization.Services.Users;
+using SeldeLia.DevKit.Authorization.UI.Helpers;
 using SeldeLia.DevKit.Authorization.UI.Resources;
 using SeldeLia.DevKit.Core.Resources;
 using SeldeLia.DevKit.Web.Blazor.Server.CookieAuthentication;
@@ -64,7 +65,7 @@ public class CreateRole : ComponentBase
         => (await RoleService
             .CreateRole(Input))
             .ShowToast(ToastService)
-            .PublishMessage(message: MessageService, resourceName: "ROLE_CREATED")
+            .PublishMessage(message: MessageService, resourceName: AuthorizationMessageKeys.ROLE_CREATED)
             .CloseModal(ModalInstance);
 
     /// <summary>

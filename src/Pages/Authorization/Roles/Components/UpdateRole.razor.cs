@@ -8,6 +8,7 @@ using SeldeLia.DevKit.Authorization.Services.Account;
 using SeldeLia.DevKit.Authorization.Services.Otps;
 using SeldeLia.DevKit.Authorization.Services.Roles;
 using SeldeLia.DevKit.Authorization.Services.Users;
+using SeldeLia.DevKit.Authorization.UI.Helpers;
 using SeldeLia.DevKit.Authorization.UI.Resources;
 using SeldeLia.DevKit.Core.Resources;
 using SeldeLia.DevKit.Web.Blazor.Server.CookieAuthentication;
@@ -92,7 +93,7 @@ public class UpdateRole : ComponentBase
         => (await RoleService
             .UpdateRole(RoleId, Role))
             .ShowToast(ToastService)
-            .PublishMessage(message: MessageService, resourceName: "ROLE_UPDATED")
+            .PublishMessage(message: MessageService, resourceName: AuthorizationMessageKeys.ROLE_UPDATED)
             .CloseModal(ModalInstance);
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)

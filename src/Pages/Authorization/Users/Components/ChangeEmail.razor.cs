@@ -8,6 +8,7 @@ using SeldeLia.DevKit.Authorization.Services.Account;
 using SeldeLia.DevKit.Authorization.Services.Otps;
 using SeldeLia.DevKit.Authorization.Services.Roles;
 using SeldeLia.DevKit.Authorization.Services.Users;
+using SeldeLia.DevKit.Authorization.UI.Helpers;
 using SeldeLia.DevKit.Authorization.UI.Resources;
 using SeldeLia.DevKit.Core.Resources;
 using SeldeLia.DevKit.Web.Blazor.Server;
@@ -143,6 +144,6 @@ public class ChangeEmail : ComponentBase
         var result = await UserService.ChangeEmail(Input);
         // The order is toast, then notify, then close. "EMAIL_CHANGED" is the key other components
         // listen for, with an empty payload, so a renamed key silently stops their refresh.
-        result.ShowErrorToast(ToastService).PublishMessage(MessageService, "EMAIL_CHANGED", "").CloseModal(ModalInstance);
+        result.ShowErrorToast(ToastService).PublishMessage(MessageService, AuthorizationMessageKeys.EMAIL_CHANGED, "").CloseModal(ModalInstance);
     }
 }

@@ -8,6 +8,7 @@ using SeldeLia.DevKit.Authorization.Services.Account;
 using SeldeLia.DevKit.Authorization.Services.Otps;
 using SeldeLia.DevKit.Authorization.Services.Roles;
 using SeldeLia.DevKit.Authorization.Services.Users;
+using SeldeLia.DevKit.Authorization.UI.Helpers;
 using SeldeLia.DevKit.Authorization.UI.Resources;
 using SeldeLia.DevKit.Core.Resources;
 using SeldeLia.DevKit.Web.Blazor.Server;
@@ -140,6 +141,6 @@ public class ChangeMobile : ComponentBase
         // Shows any error toast, then announces "MOBILE_CHANGED" with an empty payload, then
         // closes this modal. Listeners match on that exact string, so change it only together with
         // them.
-        result.ShowErrorToast(ToastService).PublishMessage(MessageService, "MOBILE_CHANGED", "").CloseModal(ModalInstance);
+        result.ShowErrorToast(ToastService).PublishMessage(MessageService, AuthorizationMessageKeys.MOBILE_CHANGED, "").CloseModal(ModalInstance);
     }
 }

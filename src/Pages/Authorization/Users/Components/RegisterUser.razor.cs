@@ -7,6 +7,7 @@ using SeldeLia.DevKit.Authorization.Services.Account;
 using SeldeLia.DevKit.Authorization.Services.Otps;
 using SeldeLia.DevKit.Authorization.Services.Roles;
 using SeldeLia.DevKit.Authorization.Services.Users;
+using SeldeLia.DevKit.Authorization.UI.Helpers;
 using SeldeLia.DevKit.Authorization.UI.Resources;
 using SeldeLia.DevKit.Core.Resources;
 using SeldeLia.DevKit.Web.Blazor.Server;
@@ -63,7 +64,7 @@ public partial class RegisterUser
         // The toast reports the outcome first, then the message is published, and the modal closes
         // last.
         voidResult.ShowToast(ToastService)
-            .PublishMessage(MessageService, message: "USER_REGISTERED")
+            .PublishMessage(MessageService, message: AuthorizationMessageKeys.USER_REGISTERED)
             .CloseModal(ModalInstance);
     }
 }
