@@ -42,8 +42,7 @@ public class AccountService(
     {
         var user = await FindByEmail(input.Email);
 
-        if (user?.PasswordHash is null
-            || PasswordHasher.VerifyHashedPassword(user, user.PasswordHash, input.Password) == PasswordVerificationResult.Failed)
+        if (!PasswordMatches(user, input.Password))
             return Result<GetAuthenticationDto>.Failure("Invalid email or password.");
 
         return await Authenticate(user);
@@ -107,8 +106,7 @@ public class AccountService(
     {
         var user = await db.Users.FirstOrDefaultAsync(u => u.Id == currentUser.GetUserId());
 
-        if (user?.PasswordHash is null
-            || PasswordHasher.VerifyHashedPassword(user, user.PasswordHash, input.OldPassword) == PasswordVerificationResult.Failed)
+        if (!PasswordMatches(user, input.OldPassword))
             return Result.Failure("The old password is wrong.");
 
         await SetPassword(user, input.NewPassword);
@@ -151,6 +149,13 @@ public class AccountService(
 
         return Result<GetAuthenticationDto>.Success(authentication);
     }
+
+    /// <summary>
+    /// False for a missing user and for one without a password (registered through a provider).
+    /// </summary>
+    private static bool PasswordMatches(User user, string password) =>
+        user?.PasswordHash is not null
+        && PasswordHasher.VerifyHashedPassword(user, user.PasswordHash, password) != PasswordVerificationResult.Failed;
 
     private Task<User> FindByEmail(string email) => db.Users.FirstOrDefaultAsync(u => u.Email == email);
 
